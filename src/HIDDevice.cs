@@ -22,7 +22,6 @@ namespace Selvofen.Paint.Core
         Int32 nFeatureReportLength = 0;
         IntPtr hHandle = IntPtr.Zero;
         string devicePath;
-        bool exists = false;
         bool valid = false;
         bool drived = false;
         bool reset = false;
@@ -40,15 +39,9 @@ namespace Selvofen.Paint.Core
         #endregion
         #region Methods
 
-        private bool available = false;
         public string DevicePath { get { return devicePath; } }
         public int VendorID { get { return vid; } }
         public int ProductID { get { return pid; } }
-        public override bool Available() {
-            return available;
-        }
-
-        string String = "";
 
         internal HIDDevice(string path) {
 
@@ -187,43 +180,7 @@ namespace Selvofen.Paint.Core
                 }
             }
 
-            if (exists && !IsBoardAt) {
-                Send(new byte[] { 0xff, 0xcb, 0x00 });
-            }
-
-            while (exists) {
-                if(IsBoardAt) break;
-                Thread.Sleep(400);
-            }
-            if (exists && IsBoardAt) {
-                if (AntiJam) {
-                    FetchSetting();
-                    while (exists) {
-                        // setting is filled by DataReceived when the 0xca reply arrives.
-                        if (setting != null) break;
-                    }
-                } else {
-                    setting = new TouchDeviceSetting();
-                }
-            }
-            
-            if (exists && IsBoardAt) {
-                // Starts the touch stream. Listeners are told only after this.
-                Send(new byte[] { 0xff, 0xe8 });
-                available = true;
-                if (DeviceManager.DeviceConnected != null) DeviceManager.DeviceConnected(this);
-            }
-
-            while (exists) {
-                Thread.Sleep(100);
-            }
-
-            if (IsBoardAt) {
-                // Sent while the stream is still open, before Close.
-                Send(new byte[] { 0xff, 0xdf, 0x01 });
-                available = false;
-                if (DeviceManager.DeviceDisconnected != null) DeviceManager.DeviceDisconnected(this);
-            }
+            BoardRoutine();
             Close();
         }
 
@@ -275,9 +232,6 @@ namespace Selvofen.Paint.Core
         }
 
         #endregion
-        internal override void Dispose() {
-            exists = false;
-        }
         protected void Reset() {
             // A fresh count gives HIDReset MAX_RETRY new attempts.
             retry = 0;
@@ -291,7 +245,7 @@ namespace Selvofen.Paint.Core
                 reset = true;
             }
         }
-        void Send(byte[] buf) {
+        protected override void Send(byte[] buf) {
             // The rest of the report is zeroed and bytes past its length are dropped. E.g. with a
             // 65-byte report and ID 0x00, {0xff, 0xfe} lands in bytes 1 and 2 after a 0x00 at byte
             // 0.
@@ -305,69 +259,6 @@ namespace Selvofen.Paint.Core
                 Array.Copy(buf, 0, arrOutputReport, 1, Math.Min(buf.Length, nOutputReportLength - 1));
                 arrOutputReport[0] = 0x00;
                 Write();
-            }
-        }
-        public override void FetchSetting() {
-            Send(new byte[] { 0xff, 0xca, 0x00, 0, 0, 0, 0 });
-        }
-        public override void WriteSetting(TouchDeviceSetting setting) {
-            // Each value is cast to byte and keeps only its low 8 bits. The third byte is 0x01 for
-            // write, where FetchSetting sends 0x00 for read.
-            Send(new byte[] { 0xff, 0xca, 0x01, (byte)setting.AntiJamLevel, (byte)setting.EraserA, (byte)setting.EraserB, (byte)setting.Orientation });
-        }
-        void DataReceived(byte[] data) {
-            if (data[1] == 0xfa) {
-                // A chunk whose byte 2 is not '_' starts a new string. Chunks are appended only
-                // while the text ends with '_', and it is parsed once it no longer does. Bytes
-                // above 0x7f, including the 0xfa marker, are skipped, and 0x00 ends the chunk.
-                if(data[2] != 0x5f) String = "";
-                if(String.EndsWith("_") || String == "") {
-                    for (int i = 1; i < data.Length; i++) {
-                        if (data[i] == 0x00) {
-                            break;
-                        }
-                        if (data[i] > 0x7f) {
-                            continue;
-                        }
-                            String += ((char)data[i]).ToString();
-                    }
-                    if (!String.EndsWith("_")) {
-                        ParseDeviceString(String);
-                    }
-                }
-            } else if (data[1] == 0xcb) {
-                // Each pair differs only by the ASCII case bit 0x20, so either case is accepted.
-                if ((data[2] == 0x62 || data[2] == 0x42) && (data[3] == 0x72 || data[3] == 0x52)) IsBoardAt = true;
-            } else if (data[1] == 0xca) {
-                TouchDeviceSetting temp = new TouchDeviceSetting();
-                temp.AntiJamLevel = data[2];
-                temp.EraserA = data[3];
-                temp.EraserB = data[4];
-                temp.Orientation = data[5];
-                setting = temp;
-            } else if (data[1] == 0xe8) {
-                // Byte 62 holds the point count. Points take 10 bytes each from offset 2: flag
-                // nibbles, id, then little-endian X, Y, W, H. Six points fill bytes 2 to 61.
-                Int32 count = data[62];
-                System.Collections.Generic.List<TouchInput> inputList = new System.Collections.Generic.List<TouchInput>();
-                int pos = 2;
-                for (int id = 0; id < count; id++) {
-                    TouchInput tempInput = new TouchInput(this, data[pos + 1]);
-                    tempInput.UpdateFlag(data[pos] & 0xf, data[pos] >> 4);
-                    tempInput.X = data[pos + 2] + data[pos + 3]*256;
-                    tempInput.Y = data[pos + 4] + data[pos + 5]*256;
-                    tempInput.W = data[pos + 6] + data[pos + 7] * 256;
-                    // With k = shrink*Scale, both branches give k at W = 2k, so sizes have no
-                    // jump. E.g. with k = 10, 50 becomes 40 and 16 becomes 8.
-                    if (tempInput.W >= shrink*Scale*2) tempInput.W -= shrink*Scale;
-                    else tempInput.W /= 2;
-                    tempInput.H = data[pos + 8] + data[pos + 9] * 256;
-                    if (tempInput.H >= shrink * Scale * 2) tempInput.H -= shrink * Scale;
-                    else tempInput.H /= 2;
-                    pos += 10;
-                    inputList.Add(tempInput);
-                }
-                if(DeviceManager.DataReceived != null) DeviceManager.DataReceived(inputList);
             }
         }
     }

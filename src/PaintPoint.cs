@@ -283,9 +283,9 @@ namespace Selvofen.Paint.Core
 			//添加至队列						
 			PointList.Enqueue(point1);	
 			//点类型 0=普通笔类型 1=橡皮 2=标尺 3=滚动 4=按键 -1=无操作按键
-			if (buttonId >= 0 && Status != PointStatus.UP)
+			if (buttonId >= 0 && point1.Status != PointStatus.UP)
 			{
-				if (buttonId == 0 && Status == PointStatus.DOWN)
+				if (buttonId == 0 && point1.Status == PointStatus.DOWN)
 				{
 					point1.Type = PointTypes.BUTTON;
 				}
@@ -397,7 +397,7 @@ namespace Selvofen.Paint.Core
         /// and 40 pixels above the bottom of the form. A new Font and brush are created on every
         /// call.
         /// </summary>
-        private void erasepoint1()
+        internal void erasepoint1()
         {
             int i = Form1.CurrentCanvas + 1;
             int j = Form1.BufferList.Count;

@@ -111,13 +111,13 @@ namespace Selvofen.Paint.Core
         public class PotConfiguration {
             private int language = 0;
             private int frame_angle = 0;
-            private int button_type = 0;
-            private int eraser_threshold = 0;
+            internal int button_type = 0;
+            internal int eraser_threshold = 0;
             private int save_all = 0;
             private int upload_server = 0;
-            private int mode = 0;
+            internal int mode = 0;
             private int writing_mode = 0;
-            private int pen_size = 0;
+            internal int pen_size = 0;
             // constructor
             public PotConfiguration(Byte[] configuration)
             {
@@ -160,26 +160,26 @@ namespace Selvofen.Paint.Core
         }
         public class ButtonLocation
         {
-            private int p1x = 0;
-            private int p1y = 0;
-            private int p2x = 0;
-            private int p2y = 0;
-            private int p3x = 0;
-            private int p3y = 0;
-            private int p4x = 0;
-            private int p4y = 0;
-            private int p5x = 0;
-            private int p5y = 0;
-            private int p6x = 0;
-            private int p6y = 0;
-            private int p7x = 0;
-            private int p7y = 0;
-            private int p8x = 0;
-            private int p8y = 0;
-            private int p9x = 0;
-            private int p9y = 0;
-            private int width = 0;
-            private int height = 0;
+            internal int p1x = 0;
+            internal int p1y = 0;
+            internal int p2x = 0;
+            internal int p2y = 0;
+            internal int p3x = 0;
+            internal int p3y = 0;
+            internal int p4x = 0;
+            internal int p4y = 0;
+            internal int p5x = 0;
+            internal int p5y = 0;
+            internal int p6x = 0;
+            internal int p6y = 0;
+            internal int p7x = 0;
+            internal int p7y = 0;
+            internal int p8x = 0;
+            internal int p8y = 0;
+            internal int p9x = 0;
+            internal int p9y = 0;
+            internal int width = 0;
+            internal int height = 0;
 
             // constructor
             public ButtonLocation(Byte[] buttonlocation)
