@@ -36,7 +36,7 @@ public class BoardTests
             Canvas.WaitFor(() => Canvas.LogText.Contains("\"frame_property\":{\"frame_seiral_number\":\"B1\",\"bluetooth_adapter_serial_number\":null,\"frame_fireware_type\":3,\"frame_size\":55.0,\"frame_lamp_x\":160,\"frame_lamp_y\":90,\"support_antiInterference\":1}"));
             Assert.Contains("NotifyFrameEvent {\"frame_serial_number\":\"B1\",\"status\":1}", Canvas.LogText);
         }
-        Canvas.WaitFor(() => Canvas.LogText.Contains("NotifyFrameEvent {\"frame_serial_number\":\"B1\",\"status\":0}"));
+        Assert.Contains("NotifyFrameEvent {\"frame_serial_number\":\"B1\",\"status\":0}", Canvas.LogText);
         Assert.Empty(DeviceManager.GetAllDevices());
     }
 
