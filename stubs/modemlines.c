@@ -1,7 +1,8 @@
 /*
  * Stand-in for a COM port's modem-control lines on the board's pty, preloaded (LD_PRELOAD) into
- * the tests: a pty has no DTR or RTS, and Mono's SerialPort.Open sets them. Where the kernel
- * answers ENOTTY to TIOCMGET, TIOCMSET, TIOCMBIS or TIOCMBIC, the lines are kept here instead.
+ * the tests and `start.sh -s`: a pty has no DTR or RTS, and Mono's SerialPort.Open sets them.
+ * Where the kernel answers ENOTTY to TIOCMGET, TIOCMSET, TIOCMBIS or TIOCMBIC, the lines are
+ * kept here instead.
  */
 #define _GNU_SOURCE
 #include <dlfcn.h>

@@ -1,13 +1,22 @@
 /*
  * Stand-in for Windows' hid.dll, setupapi.dll and kernel32.dll (CreateFile, CloseHandle), built
  * as libhid.so, libsetupapi.so and libkernel32.so. It lists one HID interface, the board stand-in
- * whose pty SELVOFEN_BOARD names, while that pty exists, and opens it through Mono's own
- * System.IO.File.Open so that Mono's FileStream accepts the handle.
+ * whose pty SELVOFEN_BOARD names, while that pty exists. CreateFile relays the board's pty
+ * through a pty pair of its own, whose slave it opens through Mono's own System.IO.File.Open so
+ * that Mono's FileStream accepts the handle. As on Windows, each open handle gets every report,
+ * and CloseHandle ends a read still pending on its handle in an error, so it takes no later one.
  */
+#define _XOPEN_SOURCE 600
+#define _DEFAULT_SOURCE
+#include <errno.h>
+#include <fcntl.h>
+#include <poll.h>
+#include <pthread.h>
 #include <stdint.h>
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
+#include <termios.h>
 #include <unistd.h>
 
 typedef struct { uint32_t cbSize; unsigned char guid[16]; uint32_t flags; void *reserved; } InterfaceData;
@@ -75,7 +84,37 @@ MonoObject *mono_gchandle_get_target(uint32_t handle);
 void mono_gchandle_free(uint32_t handle);
 void *mono_object_unbox(MonoObject *obj);
 
-static struct { intptr_t handle; uint32_t gchandle; } opened[16];
+/* A handle is live while its relay runs; its slot is free again once CloseHandle is done. */
+static struct Opened { intptr_t handle; uint32_t gchandle; int live, board, master, slave, stop[2]; char path[256]; pthread_t relay; } opened[16];
+static pthread_mutex_t lock = PTHREAD_MUTEX_INITIALIZER;
+
+/* Hands what the board sends to every live handle on it, as Windows gives each HID handle every
+   input report, and what this handle writes to the board, until the board goes or CloseHandle
+   stops it; then closes the pair's master, which fails a read pending on the pair's slave. */
+static void *relay(void *arg)
+{
+    struct Opened *o = arg;
+    struct pollfd fds[] = { { o->board, POLLIN }, { o->master, POLLIN }, { o->stop[0], POLLIN } };
+    char buf[4096];
+    int n;
+    while (poll(fds, 3, -1) >= 0 && !fds[2].revents) {
+        if (fds[0].revents) {
+            pthread_mutex_lock(&lock);
+            n = read(o->board, buf, sizeof buf);
+            for (int i = 0; i < 16 && n > 0; i++)
+                if (opened[i].live && !strcmp(opened[i].path, o->path) && write(opened[i].master, buf, n) < 0) {} /* a full pair drops it */
+            pthread_mutex_unlock(&lock);
+            if (n == 0 || (n < 0 && errno != EAGAIN)) break;
+        }
+        if (fds[1].revents && (n = read(o->master, buf, sizeof buf)) > 0 && write(o->board, buf, n) < 0 && errno != EAGAIN) break;
+    }
+    pthread_mutex_lock(&lock);
+    o->live = 0;
+    pthread_mutex_unlock(&lock);
+    close(o->master);
+    close(o->board);
+    return NULL;
+}
 
 static void *corlib_method(const char *space, const char *klass, const char *name, int params)
 {
@@ -86,25 +125,49 @@ static void *corlib_method(const char *space, const char *klass, const char *nam
 intptr_t CreateFile(const char *name, uint32_t access, uint32_t share, void *security, uint32_t creation, uint32_t flags, void *template)
 {
     const char *path = strrchr(name, '#') ? strrchr(name, '#') + 1 : name;
-    int mode = 3, rights = 3, sharing = 3; /* FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite */
-    void *args[] = { mono_string_new(mono_domain_get(), path), &mode, &rights, &sharing };
-    MonoObject *exc = NULL;
-    MonoObject *stream = mono_runtime_invoke(corlib_method("System.IO", "File", "Open", 4), NULL, args, &exc);
-    if (exc || !stream) return -1;
-    intptr_t handle = *(intptr_t *)mono_object_unbox(mono_runtime_invoke(corlib_method("System.IO", "FileStream", "get_Handle", 0), stream, NULL, NULL));
-    for (int i = 0; i < 16; i++)
-        if (!opened[i].gchandle) {
-            opened[i].handle = handle;
-            opened[i].gchandle = mono_gchandle_new(stream, 0);
-            return handle;
+    struct Opened *o = NULL;
+    intptr_t handle = -1;
+    pthread_mutex_lock(&lock);
+    for (int i = 0; i < 16 && !o; i++)
+        if (!opened[i].gchandle) o = &opened[i];
+    if (!o || (o->board = open(path, O_RDWR | O_NOCTTY | O_NONBLOCK)) < 0) goto done;
+    o->master = posix_openpt(O_RDWR | O_NOCTTY | O_NONBLOCK);
+    o->slave = -1;
+    struct termios t;
+    if (o->master >= 0 && !grantpt(o->master) && !unlockpt(o->master) && (o->slave = open(ptsname(o->master), O_RDWR | O_NOCTTY)) >= 0) {
+        tcgetattr(o->slave, &t);
+        cfmakeraw(&t);
+        tcsetattr(o->slave, TCSANOW, &t);
+        int mode = 3, rights = 3, sharing = 3; /* FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite */
+        void *args[] = { mono_string_new(mono_domain_get(), ptsname(o->master)), &mode, &rights, &sharing };
+        MonoObject *exc = NULL;
+        MonoObject *stream = mono_runtime_invoke(corlib_method("System.IO", "File", "Open", 4), NULL, args, &exc);
+        if (!exc && stream && !pipe(o->stop)) {
+            handle = o->handle = *(intptr_t *)mono_object_unbox(mono_runtime_invoke(corlib_method("System.IO", "FileStream", "get_Handle", 0), stream, NULL, NULL));
+            o->gchandle = mono_gchandle_new(stream, 0);
+            o->live = 1;
+            snprintf(o->path, sizeof o->path, "%s", path);
+            pthread_create(&o->relay, NULL, relay, o);
+            goto done;
         }
-    return -1;
+    }
+    close(o->board);
+    if (o->master >= 0) close(o->master);
+    if (o->slave >= 0) close(o->slave);
+done:
+    pthread_mutex_unlock(&lock);
+    return handle;
 }
 
 int CloseHandle(intptr_t handle)
 {
     for (int i = 0; i < 16; i++)
         if (opened[i].gchandle && opened[i].handle == handle) {
+            if (write(opened[i].stop[1], "", 1) < 0) {}
+            pthread_join(opened[i].relay, NULL);
+            close(opened[i].stop[0]);
+            close(opened[i].stop[1]);
+            close(opened[i].slave);
             mono_runtime_invoke(corlib_method("System.IO", "Stream", "Dispose", 0), mono_gchandle_get_target(opened[i].gchandle), NULL, NULL);
             mono_gchandle_free(opened[i].gchandle);
             opened[i].gchandle = 0;

@@ -90,13 +90,17 @@ public class BoardTests
     [Fact]
     public void ReconnectAllReopensTheBoard()
     {
-        using (new Board("B5", ""))
+        // The identity of a serial number this long takes two 0xfa chunks.
+        using (new Board("B5-REOPENED", ""))
         {
             TouchDevice first = Board.Connect();
             DeviceManager.ReconnectAll();
             Canvas.WaitFor(() => DeviceManager.GetAllDevices().Exists(d => d.Available() && d != first));
             Assert.False(first.Available());
-            Assert.Contains("NotifyFrameEvent {\"frame_serial_number\":\"B5\",\"status\":0}", Canvas.LogText);
+            TouchDevice reopened = DeviceManager.GetAllDevices()[0];
+            Assert.Equal("B5-REOPENED", reopened.SerialNumber);
+            Assert.Equal(new[] { 160, 90, 5788, 16 }, new[] { reopened.XLength, reopened.YLength, reopened.LEDWidth, reopened.Scale });
+            Assert.Contains("NotifyFrameEvent {\"frame_serial_number\":\"B5-REOPENED\",\"status\":0}", Canvas.LogText);
         }
     }
 
@@ -104,26 +108,22 @@ public class BoardTests
     public void SerialDeviceConnectsAndDeliversTouches()
     {
         List<TouchInput> inputs = new List<TouchInput>();
-        Assert.NotNull(Canvas.Form);
+        TouchDevice connected = null;
+        DeviceManager.DeviceCallback connect = DeviceManager.DeviceConnected;
         DeviceManager.DataCallback form = DeviceManager.DataReceived;
+        DeviceManager.DeviceConnected = d => { connected = d; connect(d); };
         DeviceManager.DataReceived = list => { lock (inputs) inputs.AddRange(list); };
         try
         {
-            using (Board board = new Board("B6", "wait 300\n1 7 100 200 40 40\n0 7 100 200 40 40\n", true))
+            using (new Board("B6", "wait 300\n1 7 100 200 40 40\n0 7 100 200 40 40\n", true))
             {
-                SerialDevice device = new SerialDevice(board.Pty);
-                try
-                {
-                    Canvas.WaitFor(() => device.Available() && device.Connected);
-                    Assert.Equal("B6", device.SerialNumber);
-                    Canvas.WaitFor(() => { lock (inputs) return inputs.Count == 2; });
-                    Assert.Equal(new[] { 7f, 100, 200, 24 }, new[] { inputs[0].ID, inputs[0].X, inputs[0].Y, inputs[0].W });
-                    Assert.Equal(PressState.RELEASED, inputs[1].Press);
-                }
-                finally { device.Dispose(); }
-                Canvas.WaitFor(() => !device.Connected);
+                Assert.IsType<SerialDevice>(Board.Connect());
+                Assert.Equal("B6", connected.SerialNumber);
+                Canvas.WaitFor(() => { lock (inputs) return inputs.Count == 2; });
+                Assert.Equal(new[] { 7f, 100, 200, 24 }, new[] { inputs[0].ID, inputs[0].X, inputs[0].Y, inputs[0].W });
+                Assert.Equal(PressState.RELEASED, inputs[1].Press);
             }
         }
-        finally { DeviceManager.DataReceived = form; }
+        finally { DeviceManager.DeviceConnected = connect; DeviceManager.DataReceived = form; }
     }
 }
