@@ -117,8 +117,10 @@ public class BoardTests
         {
             using (new Board("B6", "wait 300\n1 7 100 200 40 40\n0 7 100 200 40 40\n", true))
             {
-                Assert.IsType<SerialDevice>(Board.Connect());
-                Assert.Equal("B6", connected.SerialNumber);
+                TouchDevice device = Board.Connect();
+                Canvas.WaitFor(() => connected == device);
+                Assert.IsType<SerialDevice>(device);
+                Assert.Equal("B6", device.SerialNumber);
                 Canvas.WaitFor(() => { lock (inputs) return inputs.Count == 2; });
                 Assert.Equal(new[] { 7f, 100, 200, 24 }, new[] { inputs[0].ID, inputs[0].X, inputs[0].Y, inputs[0].W });
                 Assert.Equal(PressState.RELEASED, inputs[1].Press);
