@@ -29,7 +29,11 @@ public class BoardTests
         {
             DeviceManager.DeviceCallback form = DeviceManager.DeviceConnected;
             DeviceManager.DeviceConnected = d => { connected = d; form(d); };
-            try { Board.Connect(); }
+            try
+            {
+                TouchDevice device = Board.Connect();
+                Canvas.WaitFor(() => connected == device);
+            }
             finally { DeviceManager.DeviceConnected = form; }
             Assert.Equal(new[] { 160, 90, 5788, 16, 1 }, new[] { connected.XLength, connected.YLength, connected.LEDWidth, connected.Scale, connected.shrink });
             Assert.True(connected.AntiJam);
