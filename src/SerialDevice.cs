@@ -10,6 +10,7 @@ namespace Selvofen.Paint.Core
     /// </summary>
     class SerialDevice : TouchDevice {
         SerialPort port;
+        Thread reader, writer;
 
         public bool Connected { get { return port.IsOpen; } }
 
@@ -18,8 +19,19 @@ namespace Selvofen.Paint.Core
             port.ReadTimeout = 200;
             port.Open();
             exists = true;
-            new Thread(ReadRoutine).Start();
-            new Thread(SerialRoutine).Start();
+            reader = new Thread(ReadRoutine);
+            writer = new Thread(SerialRoutine);
+            reader.Start();
+            writer.Start();
+        }
+        /// <summary>
+        /// Returns once the port is closed and the last read has ended, so that a new device may
+        /// open the port, which Windows opens only once.
+        /// </summary>
+        internal override void Dispose() {
+            base.Dispose();
+            writer.Join();
+            reader.Join();
         }
         void SerialRoutine() {
             while (exists && DeviceString == "") {

@@ -38,7 +38,7 @@ namespace Selvofen.Paint.Core
         public bool Available() {
             return available;
         }
-        internal void Dispose() {
+        internal virtual void Dispose() {
             exists = false;
         }
         protected abstract void Send(byte[] buf);

@@ -91,11 +91,13 @@ public class BoardTests
         }
     }
 
-    [Fact]
-    public void ReconnectAllReopensTheBoard()
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void ReconnectAllReopensTheBoard(bool serial)
     {
         // The identity of a serial number this long takes two 0xfa chunks.
-        using (new Board("B5-REOPENED", ""))
+        using (new Board("B5-REOPENED", "", serial))
         {
             TouchDevice first = Board.Connect();
             DeviceManager.ReconnectAll();
