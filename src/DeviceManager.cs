@@ -101,22 +101,24 @@ namespace Selvofen.Paint.Core
         private static void DoRefreshSerial()//Search all serial device
         {
             List<string> cs = new List<string>();
-            // WMI failures are swallowed, which leaves the list empty. The removal pass below then
-            // disposes every known serial device.
+            // A WMI failure ends this scan and leaves the known serial devices as they are.
             try
             {
                 using (ManagementObjectSearcher ms = new ManagementObjectSearcher("select * from Win32_PnPEntity"))
                 {
-                    ManagementObjectCollection moc = ms.Get();
+                    using (ManagementObjectCollection moc = ms.Get())
                     foreach (ManagementObject mo in moc)
+                    using (mo)
                     {
                         if (mo.Properties["Name"].Value == null || mo.Properties["DeviceID"].Value == null) continue;
                         // Only names that contain "COM" and match this USB ID are used. For a name
-                        // like "... (COM5)", the text from "COM" up to ")" gives "COM5".
+                        // like "... (COM5)", the text from "COM" up to ")" gives "COM5"; a name with
+                        // no ")" after "COM" is skipped.
                         if (mo.Properties["Name"].Value.ToString().Contains("COM") && mo.Properties["DeviceID"].Value.ToString().Contains(@"VID_10C4&PID_EA60"))
                         {
                             string cn = mo.Properties["Name"].Value.ToString();
                             cn = cn.Substring(cn.IndexOf("COM"));
+                            if (!cn.Contains(")")) continue;
                             cn = cn.Substring(0, cn.IndexOf(")"));
                             cs.Add(cn);
                         }
@@ -124,7 +126,7 @@ namespace Selvofen.Paint.Core
                     ms.Dispose();
                 }
             }
-            catch { }
+            catch { return; }
             lock (serials)
             {
                 foreach (string sc in cs)//Search new devices
@@ -174,7 +176,7 @@ namespace Selvofen.Paint.Core
             {
                 string path = GetDevicePath(hInfoSet, ref oInterface);
                 // Matching is a case-sensitive substring test on the device path.
-                if (path.IndexOf(device_id) >= 0) cs.Add(path);
+                if (path != null && path.IndexOf(device_id) >= 0) cs.Add(path);
                 index++;
             }
             Native.SetupDiDestroyDeviceInfoList(hInfoSet);

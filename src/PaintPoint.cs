@@ -266,6 +266,7 @@ namespace Selvofen.Paint.Core
 				if (input.Press == PressState.PRESSED) //第一次接触
 				{
 					point1.Status = PointStatus.DOWN;
+					point1.TimeStamp = DateTime.Now.Ticks;
 					Contacts[input.ID] = point1;
 				}						
 			}
@@ -394,8 +395,8 @@ namespace Selvofen.Paint.Core
 
         /// <summary>
         /// Draws the page counter as "current/total", counting pages from 1, centred horizontally
-        /// and 40 pixels above the bottom of the form. A new Font and brush are created on every
-        /// call.
+        /// and 40 pixels above the bottom of the form. A new Font and brush are created and disposed
+        /// on every call.
         /// </summary>
         internal void erasepoint1()
         {
@@ -408,6 +409,8 @@ namespace Selvofen.Paint.Core
             Font font = new Font("微软雅黑", 12);
             SolidBrush mysolidbrush = new SolidBrush(ColorTranslator.FromHtml("#828282"));
             Form1.gp.DrawString(currentno1 + "/" + totalno1, font, mysolidbrush, new PointF(form1.Width / 2, form1.Height - 40));
+            font.Dispose();
+            mysolidbrush.Dispose();
         }
         
         /// <summary>

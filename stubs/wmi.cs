@@ -39,13 +39,15 @@ namespace System.Management
         }
     }
 
-    public class ManagementObjectCollection
+    public class ManagementObjectCollection : IDisposable
     {
         readonly List<ManagementBaseObject> objects;
 
         internal ManagementObjectCollection(List<ManagementBaseObject> objects) { this.objects = objects; }
 
         public ManagementObjectEnumerator GetEnumerator() { return new ManagementObjectEnumerator(objects.GetEnumerator()); }
+
+        public void Dispose() { }
 
         public class ManagementObjectEnumerator : IEnumerator, IDisposable
         {
@@ -61,7 +63,7 @@ namespace System.Management
         }
     }
 
-    public class ManagementBaseObject
+    public class ManagementBaseObject : Component
     {
         readonly PropertyDataCollection properties = new PropertyDataCollection();
 

@@ -1,5 +1,6 @@
 using System.Drawing;
 using System.Linq;
+using System.Threading;
 using Selvofen.Paint.Core;
 using Xunit;
 
@@ -8,14 +9,14 @@ public class DealPointTests
 {
     static int id = 100;
 
-    /// <summary>Runs one new PRESSED contact (board units) through DealPoint1; returns the point queued.</summary>
-    static PaintPoint Deal(float x, float y, float w)
+    /// <summary>Runs one contact (board units; a new PRESSED one by default) through DealPoint1; returns the point queued.</summary>
+    static PaintPoint Deal(float x, float y, float w, int contact = 0, PressState press = PressState.PRESSED)
     {
         PaintPoint point = null;
         Canvas.Ui(() =>
         {
-            TouchInput input = new TouchInput(new TestBoard(), ++id);
-            input.X = x; input.Y = y; input.W = w; input.H = w; input.Press = PressState.PRESSED;
+            TouchInput input = new TouchInput(new TestBoard(), contact == 0 ? ++id : contact);
+            input.X = x; input.Y = y; input.W = w; input.H = w; input.Press = press;
             new PaintPoint().DealPoint1(input);
             point = PaintPoint.PointList.Last();
             PaintPoint.PointList.Clear();
@@ -27,10 +28,16 @@ public class DealPointTests
     [Fact]
     public void ContactsWiderThanTheThresholdAreErasers()
     {
-        Assert.Equal(20, Form1.Finger_Width);
         // 56 board units are 20.3 mm a side, 55 are 19.9: the threshold is 2 * 20 for both sides.
         Assert.Equal(PointTypes.ERASER, Deal(1000, 400, 56).Type);
+        Assert.Equal(20, Form1.Finger_Width);
         Assert.Equal(0, Deal(1000, 400, 55).Type);
+        // An eraser's ID that comes back more than 50 ms after its release starts a pen stroke.
+        int contact = ++id;
+        Deal(1000, 400, 56, contact);
+        Deal(1000, 400, 56, contact, PressState.RELEASED);
+        Thread.Sleep(100);
+        Assert.Equal(0, Deal(1000, 400, 16, contact).Type);
     }
 
     [Fact]
