@@ -8,8 +8,7 @@ namespace Selvofen.Paint.Core
     {
         public static string SerializeObject(object o)
         {
-            string json = JsonConvert.SerializeObject(o);
-            return json;
+            return JsonConvert.SerializeObject(o);
         }
         /// <summary>
         /// Returns null when the JSON yields null or an object that is not a T, because of the as
@@ -19,9 +18,7 @@ namespace Selvofen.Paint.Core
         {
             JsonSerializer serializer = new JsonSerializer();
             StringReader sr = new StringReader(json);
-            object o = serializer.Deserialize(new JsonTextReader(sr), typeof(T));
-            T t = o as T;
-            return t;
+            return serializer.Deserialize(new JsonTextReader(sr), typeof(T)) as T;
         }
         /// <summary>
         /// Same null rule as above. The JSON must be an array to fill List&lt;T&gt;.
@@ -30,9 +27,7 @@ namespace Selvofen.Paint.Core
         {
             JsonSerializer serializer = new JsonSerializer();
             StringReader sr = new StringReader(json);
-            object o = serializer.Deserialize(new JsonTextReader(sr), typeof(List<T>));
-            List<T> list = o as List<T>;
-            return list;
+            return serializer.Deserialize(new JsonTextReader(sr), typeof(List<T>)) as List<T>;
         }
         /// <summary>
         /// 反序列化匿名Json
@@ -40,8 +35,7 @@ namespace Selvofen.Paint.Core
         public static T DeserializeAnonymousType<T>(string json, T anonymousTypeObject)
         {
             // The sample object only supplies the type to build. Its values are not read.
-            T t = JsonConvert.DeserializeAnonymousType(json, anonymousTypeObject);
-            return t;
+            return JsonConvert.DeserializeAnonymousType(json, anonymousTypeObject);
         }
     }
 }
