@@ -125,7 +125,7 @@ namespace Selvofen.Paint.Core
         {
             get
             {
-                return (float)form1.Width / (float)form1.Height;
+                return (float)form1.Width / form1.Height;
             }
         }
 
@@ -183,13 +183,13 @@ namespace Selvofen.Paint.Core
                 }    
                 else if (Form1.pensize == 1)
                 {
-                    input.W = (float)(input.W * 1.0 / (input.Device.Scale + input.Device.Scale*(float)0.3) * 5.788);
-                    input.H = (float)(input.H * 1.0 / (input.Device.Scale + input.Device.Scale*(float)0.3) * 5.788);
+                    input.W = (float)(input.W * 1.0 / (input.Device.Scale + input.Device.Scale*0.3f) * 5.788);
+                    input.H = (float)(input.H * 1.0 / (input.Device.Scale + input.Device.Scale*0.3f) * 5.788);
                 }
                 else if(Form1.pensize == 2)
                 {
-                    input.W = (float)(input.W * 1.0 / (input.Device.Scale + input.Device.Scale*(float)0.6) * 5.788);
-                    input.H = (float)(input.H * 1.0 / (input.Device.Scale + input.Device.Scale *(float)0.6) * 5.788);
+                    input.W = (float)(input.W * 1.0 / (input.Device.Scale + input.Device.Scale*0.6f) * 5.788);
+                    input.H = (float)(input.H * 1.0 / (input.Device.Scale + input.Device.Scale *0.6f) * 5.788);
                 }
                 else if (Form1.pensize == 3)
                 {
@@ -198,18 +198,18 @@ namespace Selvofen.Paint.Core
                 } 
                 else if (Form1.pensize == 4)
                 {
-                    input.W = (float)(input.W * 1.0 / (input.Device.Scale-input.Device.Scale*(float)0.2) * 5.788);
-                    input.H = (float)(input.H * 1.0 / (input.Device.Scale-input.Device.Scale * (float)0.2) * 5.788);
+                    input.W = (float)(input.W * 1.0 / (input.Device.Scale-input.Device.Scale*0.2f) * 5.788);
+                    input.H = (float)(input.H * 1.0 / (input.Device.Scale-input.Device.Scale * 0.2f) * 5.788);
                 }
                 else if (Form1.pensize == 5)
                 {
-                    input.W = (float)(input.W * 1.0 / (input.Device.Scale - input.Device.Scale * (float)0.5) * 5.788);
-                    input.H = (float)(input.H * 1.0 / (input.Device.Scale - input.Device.Scale * (float)0.5) * 5.788);
+                    input.W = (float)(input.W * 1.0 / (input.Device.Scale - input.Device.Scale * 0.5f) * 5.788);
+                    input.H = (float)(input.H * 1.0 / (input.Device.Scale - input.Device.Scale * 0.5f) * 5.788);
                 }
                 else if (Form1.pensize == 6)
                 {
-                    input.W = (float)(input.W * 1.0 / (input.Device.Scale - input.Device.Scale * (float)0.7) * 5.788);
-                    input.H = (float)(input.H * 1.0 / (input.Device.Scale - input.Device.Scale * (float)0.7) * 5.788);
+                    input.W = (float)(input.W * 1.0 / (input.Device.Scale - input.Device.Scale * 0.7f) * 5.788);
+                    input.H = (float)(input.H * 1.0 / (input.Device.Scale - input.Device.Scale * 0.7f) * 5.788);
                 }
                
             }
@@ -240,8 +240,8 @@ namespace Selvofen.Paint.Core
 				point1.Type = 0;
 				point1.TimeStamp =DateTime.Now.Ticks;
 				//屏幕像素
-                DeviceHeight = (float)(device.YLength * device.LEDWidth * 0.001f);
-				DeviceWidth = (float)(device.XLength * device.LEDWidth * 0.001f);
+                DeviceHeight = device.YLength * device.LEDWidth * 0.001f;
+				DeviceWidth = device.XLength * device.LEDWidth * 0.001f;
 
                 // Once an ID has been marked as an eraser, it stays an eraser for the rest of its
                 // stroke, even if the contact later shrinks below the size threshold.
@@ -402,13 +402,9 @@ namespace Selvofen.Paint.Core
         {
             int i = Form1.CurrentCanvas + 1;
             int j = Form1.BufferList.Count;
-            string currentno = i.ToString();
-            string currentno1 = Convert.ToString(i);
-            string totalno = j.ToString();
-            string totalno1 = Convert.ToString(j);
             Font font = new Font("微软雅黑", 12);
             SolidBrush mysolidbrush = new SolidBrush(ColorTranslator.FromHtml("#828282"));
-            Form1.gp.DrawString(currentno1 + "/" + totalno1, font, mysolidbrush, new PointF(form1.Width / 2, form1.Height - 40));
+            Form1.gp.DrawString(i + "/" + j, font, mysolidbrush, new PointF(form1.Width / 2, form1.Height - 40));
             font.Dispose();
             mysolidbrush.Dispose();
         }
@@ -598,8 +594,8 @@ namespace Selvofen.Paint.Core
                   case BOARD_LEFT_BOOTOM_ANGLE:  //左下角
                         break;
                   case BOARD_RIGHT_BOOTOM_ANGLE:  //右下角
-                        DeviceWidth = (float)(device.XLength * device.LEDWidth * 0.001f);
-                        DeviceHeight = (float)(device.YLength * device.LEDWidth * 0.001f);
+                        DeviceWidth = device.XLength * device.LEDWidth * 0.001f;
+                        DeviceHeight = device.YLength * device.LEDWidth * 0.001f;
                         DeviceWidth = DeviceWidth + DeviceHeight;
                         DeviceHeight = DeviceWidth - DeviceHeight;
                         DeviceWidth = DeviceWidth - DeviceHeight;
@@ -613,8 +609,8 @@ namespace Selvofen.Paint.Core
                         input.Y = DeviceHeight - new_x;
                         break;
                   case BOARD_LEFT_TOP_ANGLE:  //左上角
-                        DeviceWidth = (float)(device.XLength * device.LEDWidth * 0.001f);
-                        DeviceHeight = (float)(device.YLength * device.LEDWidth * 0.001f);
+                        DeviceWidth = device.XLength * device.LEDWidth * 0.001f;
+                        DeviceHeight = device.YLength * device.LEDWidth * 0.001f;
                         DeviceWidth = DeviceWidth + DeviceHeight;
                         DeviceHeight = DeviceWidth - DeviceHeight;
                         DeviceWidth = DeviceWidth - DeviceHeight;
@@ -626,8 +622,8 @@ namespace Selvofen.Paint.Core
                         input.X = DeviceWidth - new_y;
                         break;
                   case BOARD_RIGHT_TOP_ANGLE: //右上角
-                        DeviceWidth = (float)(device.XLength * device.LEDWidth * 0.001f);
-                        DeviceHeight = (float)(device.YLength * device.LEDWidth * 0.001f);
+                        DeviceWidth = device.XLength * device.LEDWidth * 0.001f;
+                        DeviceHeight = device.YLength * device.LEDWidth * 0.001f;
                         input.X = DeviceWidth - input.X;
                         input.Y = DeviceHeight - input.Y;
                         break;
@@ -837,17 +833,17 @@ namespace Selvofen.Paint.Core
                 switch (PositonAngle)
                 {
                     case BOARD_LEFT_BOOTOM_ANGLE:  //左下角
-                        button.radiusPoint.X = (float)(device.XLength * device.LEDWidth * 0.001f) - button.radiusPoint.X;
-                        button.radiusPoint.Y = (float)(device.YLength * device.LEDWidth * 0.001f) - button.radiusPoint.Y;
+                        button.radiusPoint.X = device.XLength * device.LEDWidth * 0.001f - button.radiusPoint.X;
+                        button.radiusPoint.Y = device.YLength * device.LEDWidth * 0.001f - button.radiusPoint.Y;
                         break;
                     case BOARD_RIGHT_BOOTOM_ANGLE:  //右下角
                         float new_x = button.radiusPoint.X;
                         button.radiusPoint.X = button.radiusPoint.Y;
-                        button.radiusPoint.Y = (float)(device.YLength * device.LEDWidth * 0.001f) - new_x;
+                        button.radiusPoint.Y = device.YLength * device.LEDWidth * 0.001f - new_x;
                         break;
                     case BOARD_LEFT_TOP_ANGLE:  //左上角
                         float new_y = button.radiusPoint.X;
-                        button.radiusPoint.X = (float)(device.XLength * device.LEDWidth * 0.001f) - button.radiusPoint.Y;
+                        button.radiusPoint.X = device.XLength * device.LEDWidth * 0.001f - button.radiusPoint.Y;
                         button.radiusPoint.Y = new_y;
                         break;
                     case BOARD_RIGHT_TOP_ANGLE: //右上角
