@@ -286,7 +286,7 @@ namespace Selvofen.Paint.Core
 			//点类型 0=普通笔类型 1=橡皮 2=标尺 3=滚动 4=按键 -1=无操作按键
 			if (buttonId >= 0 && point1.Status != PointStatus.UP)
 			{
-				if (buttonId == 0 && point1.Status == PointStatus.DOWN)
+				if (buttonId == CLEARCONTENTBUTTON && point1.Status == PointStatus.DOWN)
 				{
 					point1.Type = PointTypes.BUTTON;
 				}
@@ -340,7 +340,7 @@ namespace Selvofen.Paint.Core
                 // Corners 1 and 2 swap the axes, so the board's X length becomes the drawn height.
                 // Corner 3 mirrors both axes. Only the default corner 0 truncates the position and
                 // size to 0.1 units, for example 12.37 becomes 12.3.
-                if (PositonAngle == 1)
+                if (PositonAngle == BOARD_RIGHT_BOOTOM_ANGLE)
                 {
                     float x = point1.Point.X;
                     point1.Point.X = point1.Point.Y;
@@ -356,7 +356,7 @@ namespace Selvofen.Paint.Core
                     DeviceHeight1 = (int)((device.XLength * device.LEDWidth) * 1.0 / 1000);
                     DeviceWidth1 = (int)((device.YLength * device.LEDWidth) * 1.0 / 1000);
                 }
-                else if (PositonAngle == 2)
+                else if (PositonAngle == BOARD_LEFT_TOP_ANGLE)
                 {
                     float y = point1.Point.Y;
                     point1.Point.Y = point1.Point.X;
@@ -367,7 +367,7 @@ namespace Selvofen.Paint.Core
                     DeviceHeight1 = (int)((device.XLength * device.LEDWidth) * 1.0 / 1000);
                     DeviceWidth1 = (int)((device.YLength * device.LEDWidth) * 1.0 / 1000);
                 }
-                else if (PositonAngle == 3)
+                else if (PositonAngle == BOARD_RIGHT_TOP_ANGLE)
                 {
                     DeviceWidth1 = (int)((device.XLength * device.LEDWidth) * 1.0 / 1000);
                     DeviceHeight1 = (int)((device.YLength * device.LEDWidth) * 1.0 / 1000);
@@ -423,7 +423,7 @@ namespace Selvofen.Paint.Core
             boardWidth = device.XLength > 0 ? (float)((double)(device.XLength * device.LEDWidth) * 0.001f) : form1.Width;
             boardHeight = device.YLength > 0 ? (float)((double)(device.YLength * device.LEDWidth) * 0.001f) : form1.Height;
 
-			if (PositonAngle == 1 || PositonAngle == 2)
+			if (PositonAngle == BOARD_RIGHT_BOOTOM_ANGLE || PositonAngle == BOARD_LEFT_TOP_ANGLE)
 			{
                 boardHeight = device.XLength > 0 ? (float)((double)(device.XLength * device.LEDWidth) * 0.001f) : form1.Width;
                 boardWidth = device.YLength > 0 ? (float)((double)(device.YLength * device.LEDWidth) * 0.001f) : form1.Height;
@@ -463,7 +463,7 @@ namespace Selvofen.Paint.Core
             boardWidth = device.XLength > 0 ? (float)((double)(device.XLength * device.LEDWidth) * 0.001f) : form1.Width;
             boardHeight = device.YLength > 0 ? (float)((double)(device.YLength * device.LEDWidth) * 0.001f) : form1.Height;
 
-            if (PositonAngle == 1 || PositonAngle == 2)
+            if (PositonAngle == BOARD_RIGHT_BOOTOM_ANGLE || PositonAngle == BOARD_LEFT_TOP_ANGLE)
             {
                 boardHeight = device.XLength > 0 ? (float)((double)(device.XLength * device.LEDWidth) * 0.001f) : form1.Width;
                 boardWidth = device.YLength > 0 ? (float)((double)(device.YLength * device.LEDWidth) * 0.001f) : form1.Height;
@@ -503,7 +503,7 @@ namespace Selvofen.Paint.Core
             boardWidth = device.XLength > 0 ? (float)((double)(device.XLength * device.LEDWidth) * 0.001f) : form1.Width;
             boardHeight = device.YLength > 0 ? (float)((double)(device.YLength * device.LEDWidth) * 0.001f) : form1.Height;
 
-            if (PositonAngle == 1 || PositonAngle == 2)
+            if (PositonAngle == BOARD_RIGHT_BOOTOM_ANGLE || PositonAngle == BOARD_LEFT_TOP_ANGLE)
             {
                 boardHeight = device.XLength > 0 ? (float)((double)(device.XLength * device.LEDWidth) * 0.001f) : form1.Width;
                 boardWidth = device.YLength > 0 ? (float)((double)(device.YLength * device.LEDWidth) * 0.001f) : form1.Height;
@@ -546,7 +546,7 @@ namespace Selvofen.Paint.Core
             boardWidth = device.XLength > 0 ? (float)((double)(device.XLength * device.LEDWidth) * 0.001f) : form1.Width;
             boardHeight = device.YLength > 0 ? (float)((double)(device.YLength * device.LEDWidth) * 0.001f) : form1.Height;
 
-            if (PositonAngle == 1 || PositonAngle == 2)
+            if (PositonAngle == BOARD_RIGHT_BOOTOM_ANGLE || PositonAngle == BOARD_LEFT_TOP_ANGLE)
             {
                 boardHeight = device.XLength > 0 ? (float)((double)(device.XLength * device.LEDWidth) * 0.001f) : form1.Width;
                 boardWidth = device.YLength > 0 ? (float)((double)(device.YLength * device.LEDWidth) * 0.001f) : form1.Height;
