@@ -826,7 +826,7 @@ namespace Selvofen.Paint.Core
         /// </summary>
         public bool ButtonCheck(PaintPoint point, BUTTONINFO button)
         {
-            bool Button = false;
+            bool hit = false;
             //以中心点为准
             if (buttonType == 1)
             {
@@ -854,7 +854,7 @@ namespace Selvofen.Paint.Core
                 // Squared distances are compared, so no square root is needed. With radius 16.7, a
                 // point up to about 16.7 units from the centre is a hit, since 16.7 squared is
                 // about 278.9.
-                Button = (point.Point.X - button.radiusPoint.X) * (point.Point.X - button.radiusPoint.X) + (point.Point.Y - button.radiusPoint.Y) * (point.Point.Y - button.radiusPoint.Y) < radius * radius;
+                hit = (point.Point.X - button.radiusPoint.X) * (point.Point.X - button.radiusPoint.X) + (point.Point.Y - button.radiusPoint.Y) * (point.Point.Y - button.radiusPoint.Y) < radius * radius;
             }
             //以左上角为准
             else if (buttonType == 0)
@@ -875,10 +875,10 @@ namespace Selvofen.Paint.Core
                     default:
                         break;
                 }
-                Button = point.Point.X - button.buttonPoint.X - button.buttonSize.Width < 0 && point.Point.X - button.buttonPoint.X > 0 && point.Point.Y - button.buttonPoint.Y > 0 && point.Point.Y - button.buttonPoint.Y - button.buttonSize.Height < 0;
+                hit = point.Point.X - button.buttonPoint.X - button.buttonSize.Width < 0 && point.Point.X - button.buttonPoint.X > 0 && point.Point.Y - button.buttonPoint.Y > 0 && point.Point.Y - button.buttonPoint.Y - button.buttonSize.Height < 0;
             }
 
-            return Button;
+            return hit;
         }
         #endregion
 
@@ -906,25 +906,25 @@ namespace Selvofen.Paint.Core
         public static bool InitialButtonSize(float width, float height)
         {
             SizeF buttonSize = new SizeF(width, height);
-            #region start
+            #region clear
             ClearContentButton.buttonSize = buttonSize;
             ClearContentButton.radiusPoint = new PointF(83.1f, 26.5f);
             ClearContentButton.name = "ClearContentButton";
             ClearContentButton.buttonId = CLEARCONTENTBUTTON;
             #endregion
-            #region pause
+            #region save
             SaveUipaintButton.buttonSize = buttonSize;
             SaveUipaintButton.radiusPoint = new PointF(63.3f, 63.3f);
             SaveUipaintButton.name = "SaveUipaintButton";
             SaveUipaintButton.buttonId = SAVEUIPAINTBUTTON;
             #endregion
-            #region previous
+            #region switch
             SwitchUipaintButton.buttonSize = buttonSize;
             SwitchUipaintButton.radiusPoint = new PointF(26.4f, 83.5f);
             SwitchUipaintButton.name = "SwitchUipaintButton";
             SwitchUipaintButton.buttonId = SWITCHUIPAINTTBUTTON;
             #endregion
-            # region begin
+            #region previous
 
             PreviousButton.buttonSize = buttonSize;
             PreviousButton.radiusPoint = new PointF(135.7f, 26.5f);
@@ -955,7 +955,7 @@ namespace Selvofen.Paint.Core
             BlackPenButton.name = "BlackPenButton";
             BlackPenButton.buttonId = BLACKBUTTON;
             #endregion
-            #region end
+            #region function
             FunctionButton.buttonSize = buttonSize;
 
             FunctionButton.radiusPoint = new PointF(26.4f, 26.4f);
