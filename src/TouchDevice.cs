@@ -33,7 +33,7 @@ namespace Selvofen.Paint.Core
 
         protected bool exists = false;
         protected bool available = false;
-        string String = "";
+        string identity = "";
 
         public bool Available() {
             return available;
@@ -128,8 +128,8 @@ namespace Selvofen.Paint.Core
                 // A chunk whose byte 2 is not '_' starts a new string. Chunks are appended only
                 // while the text ends with '_', and it is parsed once it no longer does. Bytes
                 // above 0x7f, including the 0xfa marker, are skipped, and 0x00 ends the chunk.
-                if(data[2] != 0x5f) String = "";
-                if(String.EndsWith("_") || String == "") {
+                if(data[2] != 0x5f) identity = "";
+                if(identity.EndsWith("_") || identity == "") {
                     for (int i = 1; i < data.Length; i++) {
                         if (data[i] == 0x00) {
                             break;
@@ -137,10 +137,10 @@ namespace Selvofen.Paint.Core
                         if (data[i] > 0x7f) {
                             continue;
                         }
-                            String += ((char)data[i]).ToString();
+                            identity += (char)data[i];
                     }
-                    if (!String.EndsWith("_")) {
-                        ParseDeviceString(String);
+                    if (!identity.EndsWith("_")) {
+                        ParseDeviceString(identity);
                     }
                 }
             } else if (data[1] == 0xcb) {
